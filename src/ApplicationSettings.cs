@@ -192,6 +192,7 @@ namespace Recap
             public void Initialize(DisplayLayoutObservable displayLayoutObservable)
             {
                 _displayLayoutObservable = displayLayoutObservable;
+                displayLayoutKey = _displayLayoutObservable.Key;
                 _observer = new PropertyObserver<DisplayLayoutObservable>(_displayLayoutObservable)
                     .RegisterHandler(s => s.Key,
                         s => displayLayoutKey = s.Key);
@@ -204,6 +205,7 @@ namespace Recap
             public void SetLocation(double Left, double Top)
             {
                 LocationHash[displayLayoutKey] = new Point {X = (double) ((int) (Left)), Y = (double) ((int) (Top))};
+                isDirty = true;
             }
 
             /// <summary>

@@ -1,6 +1,4 @@
-using Recap.Settings;
 using Recap.Observables;
-using Recap.Observers;
 
 namespace Recap.Observables
 {
