@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 
 namespace Recap.Services
 {
@@ -47,7 +48,11 @@ namespace Recap.Services
             double distance = _settings.SnapDistance;
             double padding = _settings.SnapPadding;
             var others = _providers.Where(p => p != moved && p.HasRendered).ToList();
-            var areas = _screenGeometryService.Screens.Select(s => s.WorkingArea).ToList();
+            // Screens report their working areas in pixels, windows are placed in device-independent
+            // units: the primary screen's width in each gives the display's scale between them.
+            var scale = SystemParameters.PrimaryScreenWidth / _screenGeometryService.Screens.First(s => s.Primary).Bounds.Width;
+            var areas = _screenGeometryService.Screens.Select(s => s.WorkingArea)
+                .Select(a => new Rect(a.Left * scale, a.Top * scale, a.Width * scale, a.Height * scale)).ToList();
 
             // A window's edge counts only where the two windows face each other across it.
             var beside = others.Where(o => Overlaps(o.Top, o.ActualHeight, moved.Top, moved.ActualHeight, distance)).ToList();
