@@ -146,11 +146,12 @@ namespace Recap.Observables
             protected bool valueChanged;
             /// <summary>
             /// These are static, so every instance shares them, and each T has its own separate
-            /// pair of dictionaries.
+            /// pair of dictionaries. Setters and the background loops use them from different
+            /// threads, so every use locks the dictionary.
             /// </summary>
-            private static Dictionary<string, ThrottleRaiseData> _activeRaiseThrottles = new Dictionary<string, ThrottleRaiseData>();
-            private static Dictionary<string, ThrottleActionData> _activeActionThrottles = new Dictionary<string, ThrottleActionData>();
-            private readonly string _throttleKey;
+            private static Dictionary<(ObservableObject, string), ThrottleRaiseData> _activeRaiseThrottles = new Dictionary<(ObservableObject, string), ThrottleRaiseData>();
+            private static Dictionary<(ObservableObject, string), ThrottleActionData> _activeActionThrottles = new Dictionary<(ObservableObject, string), ThrottleActionData>();
+            private readonly (ObservableObject, string) _throttleKey;
 
             private async Task DelayAndCheckForRaise(TimeSpan throttle)
             {
@@ -163,26 +164,42 @@ namespace Recap.Observables
                     while (true)
                     {
                         await Task.Delay(throttle);
-                        if (_activeRaiseThrottles.TryGetValue(_throttleKey, out ThrottleRaiseData data))
+                        ThrottleRaiseData data;
+                        lock (_activeRaiseThrottles)
                         {
-                            if (!data.NeedsRaise)
+                            if (_activeRaiseThrottles.TryGetValue(_throttleKey, out data))
                             {
-                                break;
-                            }
-                            else
-                            {
-                                parent.RaiseNow(propertyName, data.IsAsync);
-                                data.NeedsRaise = false;
+                                if (!data.NeedsRaise)
+                                {
+                                    // Removing the key closes the window, so the next change raises
+                                    // immediately again. It is removed under the lock, so no change
+                                    // can mark it after the check and be lost.
+                                    _activeRaiseThrottles.Remove(_throttleKey);
+                                    break;
+                                }
+                                else
+                                {
+                                    // Cleared before the raise, so a change made during it is
+                                    // raised at the next pass.
+                                    data.NeedsRaise = false;
+                                }
                             }
                         }
+                        if (data != null)
+                        {
+                            parent.RaiseNow(propertyName, data.IsAsync);
+                        }
                     }
-                    // Removing the key closes the window, so the next change raises immediately
-                    // again.
-                    _activeRaiseThrottles.Remove(_throttleKey);
                     App.Log.Debug("Ending throttle Raise task for {property} on {object}", propertyName, parent.GetType().Name);
                 }
                 catch (Exception e)
                 {
+                    // A synchronous handler that threw ends the loop; its key goes too, so the next
+                    // change raises again.
+                    lock (_activeRaiseThrottles)
+                    {
+                        _activeRaiseThrottles.Remove(_throttleKey);
+                    }
                     App.Log.Error(e, "Exception in {action} from {object}", nameof(FluentContinuation<T>.DelayAndCheckForRaise), GetType().Name);
                 }
             }
@@ -194,22 +211,33 @@ namespace Recap.Observables
                     while (true)
                     {
                         await Task.Delay(throttle).ConfigureAwait(false);
-                        if (_activeActionThrottles.TryGetValue(_throttleKey, out ThrottleActionData data))
+                        ThrottleActionData data;
+                        T lastValue = default(T);
+                        lock (_activeActionThrottles)
                         {
-                            if (!data.NeedsRun)
+                            if (_activeActionThrottles.TryGetValue(_throttleKey, out data))
                             {
-                                break;
-                            }
-                            else
-                            {
-                                // The trailing run happens on a thread pool thread, not on the
-                                // thread that set the property.
-                                parent.RunNow(data.Action, data.LastValue);
-                                data.NeedsRun = false;
+                                if (!data.NeedsRun)
+                                {
+                                    _activeActionThrottles.Remove(_throttleKey);
+                                    break;
+                                }
+                                else
+                                {
+                                    // Cleared before the run, so a change made during it runs
+                                    // again with the latest value.
+                                    data.NeedsRun = false;
+                                    lastValue = data.LastValue;
+                                }
                             }
                         }
+                        if (data != null)
+                        {
+                            // The trailing run happens on a thread pool thread, not on the
+                            // thread that set the property.
+                            parent.RunNow(data.Action, lastValue);
+                        }
                     }
-                    _activeActionThrottles.Remove(_throttleKey);
                     App.Log.Debug("Ending throttle Run task for {property} on {object}", propertyName, parent.GetType().Name);
                 }
                 catch (Exception e)
@@ -226,20 +254,28 @@ namespace Recap.Observables
                     // window only set NeedsRaise. The parent, propertyName and isAsync of the
                     // first call are the ones the background loop uses, and later isAsync values
                     // are ignored.
-                    if (_activeRaiseThrottles.TryGetValue(_throttleKey, out ThrottleRaiseData data))
+                    ThrottleRaiseData data;
+                    lock (_activeRaiseThrottles)
                     {
-                        // there is a pending raise, just mark that it needs raise
-                        data.NeedsRaise = true;
-                    }
-                    else
-                    {
-                        // there is no pending raise, start a raise and the background task
-                        _activeRaiseThrottles[_throttleKey] = new ThrottleRaiseData
+                        if (_activeRaiseThrottles.TryGetValue(_throttleKey, out data))
                         {
-                            IsAsync = isAsync
-                        };
-                        parent.RaiseNow(propertyName, isAsync);
+                            // there is a pending raise, just mark that it needs raise
+                            data.NeedsRaise = true;
+                        }
+                        else
+                        {
+                            _activeRaiseThrottles[_throttleKey] = new ThrottleRaiseData
+                            {
+                                IsAsync = isAsync
+                            };
+                        }
+                    }
+                    if (data == null)
+                    {
+                        // there is no pending raise, start the background task and a raise; the
+                        // task starts first, so a handler that throws can't leave the key behind
                         Task.Run(() => DelayAndCheckForRaise(throttle.Value));
+                        parent.RaiseNow(propertyName, isAsync);
                     }
                 }
                 else
@@ -253,24 +289,31 @@ namespace Recap.Observables
             {
                 if (throttle != null)
                 {
-                    if (_activeActionThrottles.TryGetValue(_throttleKey, out ThrottleActionData data))
+                    ThrottleActionData data;
+                    lock (_activeActionThrottles)
                     {
-                        // there is a pending run, just mark that it needs run
-                        data.NeedsRun = true;
-                        // Only the value is updated here; the Action stored by the first call is
-                        // kept. An action passed during the window is not run, and the trailing
-                        // run uses the latest value.
-                        data.LastValue = value;
+                        if (_activeActionThrottles.TryGetValue(_throttleKey, out data))
+                        {
+                            // there is a pending run, just mark that it needs run
+                            data.NeedsRun = true;
+                            // Only the value is updated here; the Action stored by the first call is
+                            // kept. An action passed during the window is not run, and the trailing
+                            // run uses the latest value.
+                            data.LastValue = value;
+                        }
+                        else
+                        {
+                            // LastValue stays default here. It is read only after a later call
+                            // sets NeedsRun and LastValue together.
+                            _activeActionThrottles[_throttleKey] = new ThrottleActionData
+                            {
+                                Action = Action,
+                            };
+                        }
                     }
-                    else
+                    if (data == null)
                     {
                         // there is no pending run, start a run and the background task
-                        _activeActionThrottles[_throttleKey] = new ThrottleActionData
-                        {
-                            Action = Action,
-                        };
-                        // LastValue stays default here. It is read only after a later call sets
-                        // NeedsRun and LastValue together.
                         parent.RunNow(Action, value);
                         Task.Run(() => DelayAndCheckForRun(throttle.Value));
                     }
@@ -308,10 +351,9 @@ namespace Recap.Observables
                 this.value = value;
                 this.propertyName = propertyName;
                 this.valueChanged = valueChanged;
-                // The key is the type name plus the property name, not the instance. All objects
-                // of one type therefore share one throttle window per property. For example,
-                // Volume on a class Player gives "Player_Volume".
-                _throttleKey = string.Join("_", parent.GetType().Name, propertyName);
+                // The key is the instance plus the property name, so each object has its own
+                // throttle window per property.
+                _throttleKey = (parent, propertyName);
             }
 
             /// <summary>
