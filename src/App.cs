@@ -47,11 +47,11 @@ namespace Recap
                     }
                 });
 
-            // WindowObservable copies IsVisible only when it changes, so the values the settings
-            // start with are copied here.
-            windowObservable.ClockIsVisible = settings.Clock.IsVisible;
-            windowObservable.CpuMonitorIsVisible = settings.CPUMonitor.IsVisible;
-            windowObservable.HddMonitorIsVisible = settings.HDDMonitor.IsVisible;
+            // WindowObservable starts with the settings' values, so the widgets visible at start
+            // are opened here.
+            ShowOrClose<Clock>(windowObservable.ClockIsVisible, settings.Clock);
+            ShowOrClose<CPUMonitor>(windowObservable.CpuMonitorIsVisible, settings.CPUMonitor);
+            ShowOrClose<HDDMonitor>(windowObservable.HddMonitorIsVisible, settings.HDDMonitor);
 
             // Save writes the file only when something changed.
             container.Resolve<EventDistributor>().Register("SaveSettings", EventDistributorFrequency._5s, settings.Save);

@@ -30,8 +30,11 @@ namespace Recap.Observables
         {
             _settings = settings;
 
-            // The handlers copy IsVisible only when the settings raise a change. The current
-            // values are not read here.
+            // The current values are copied here; the handlers copy IsVisible each time the
+            // settings raise a change.
+            _clockIsVisible      = _settings.Clock.IsVisible;
+            _cpuMonitorIsVisible = _settings.CPUMonitor.IsVisible;
+            _hddMonitorIsVisible = _settings.HDDMonitor.IsVisible;
             _clockObserver      = new PropertyObserver<ApplicationSettings.ViewSettings>(_settings.Clock)      .RegisterHandler( v => v.IsVisible, v => ClockIsVisible      = v.IsVisible);
             _cpuMonitorObserver = new PropertyObserver<ApplicationSettings.ViewSettings>(_settings.CPUMonitor) .RegisterHandler( v => v.IsVisible, v => CpuMonitorIsVisible = v.IsVisible);
             _hddMonitorObserver = new PropertyObserver<ApplicationSettings.ViewSettings>(_settings.HDDMonitor) .RegisterHandler( v => v.IsVisible, v => HddMonitorIsVisible = v.IsVisible);
