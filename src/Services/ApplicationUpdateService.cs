@@ -110,6 +110,10 @@ namespace Recap.Services
                     // read response behind.
                     _installerHash = _installerVersion = null;
                     _log.Error(e, "Exception while checking for updates.");
+                    // A failed check can't tell whether the app is up to date, so it is not said to
+                    // be; as after a failed install, the user is left to update by hand.
+                    _global.UpdateStatus = UpdateStatusType.ManualUpdateRequired;
+                    return;
                 }
 
                 _global.UpdateStatus = isAppOutdated ? UpdateStatusType.UpdateIsAvailable : UpdateStatusType.AppIsUpToDate;
