@@ -152,8 +152,8 @@ namespace Recap.Models
         public MetaColorRange(MetaColor From, MetaColor To, int Increments)
         {
             // With 5 increments there are 4 steps, so the entries sit at 0, 1/4, 1/2, 3/4 and 1 of
-            // the way to To. Any count below 4 divides by 2.
-            var steps = Increments < 4 ? 2 : Increments - 1;
+            // the way to To. A count below 2 divides by 1.
+            var steps = Increments < 2 ? 1 : Increments - 1;
 
             var aStep = (To.A - From.A) / steps;
             var hStep = (To.H - From.H) / steps;
