@@ -215,6 +215,9 @@ namespace Recap.Services
 
         public void Remove(Reference reference)
         {
+            // Removals are applied before additions, so one still waiting to be added is dropped
+            // from that queue.
+            _toBeAdded.Remove(reference);
             _toBeRemoved.Add(reference);
         }
 

@@ -61,11 +61,14 @@ namespace Recap.Tests
                 _runs.Enqueue("removed");
                 _distributor.Remove(reference);
             });
+            // Removed before the tick that would add it.
+            _distributor.Remove(Register("removedAtOnce"));
             Register("ticks");
 
             WaitFor("ticks", 4);
 
             Assert.Equal(1, Count("removed"));
+            Assert.Equal(0, Count("removedAtOnce"));
         }
 
         [Fact]
