@@ -34,7 +34,7 @@ namespace Recap.Observables
         /// 500, Free 200 gives Used 300 and PercentUsed 0.6, a fraction rather than 0 to 100. With
         /// Total 0 and Free 0 the ratio is 0/0, so PercentUsed becomes NaN.
         /// </summary>
-        public ulong  Total                { get { return _total; }                set { Set(ref _total, value).RaiseIfChanged().RunIfChanged(() => { Used = _total - _free; PercentUsed = (double)_used / (double)_total; }); } }
+        public ulong  Total                { get { return _total; }                set { Set(ref _total, value).RaiseIfChanged().RunIfChanged(() => { Used = _total > _free ? _total - _free : 0; PercentUsed = (double)_used / (double)_total; }); } }
         public string TotalToolTip         { get { return $"{DriveLetter} Total Capacity"; } }
         public ulong  Used                 { get { return _used; }                 private set { Set(ref _used, value).RaiseIfChanged(); } }
         public string UsedToolTip          { get { return $"{DriveLetter} Used Space"; } }
@@ -42,7 +42,7 @@ namespace Recap.Observables
         /// Same recalculation as Total, so whichever of Total or Free changes last brings Used and
         /// PercentUsed up to date.
         /// </summary>
-        public ulong  Free                 { get { return _free; }                 set { Set(ref _free, value).RaiseIfChanged().RunIfChanged(() => { Used = _total - _free; PercentUsed = (double)_used / (double)_total; }); } }
+        public ulong  Free                 { get { return _free; }                 set { Set(ref _free, value).RaiseIfChanged().RunIfChanged(() => { Used = _total > _free ? _total - _free : 0; PercentUsed = (double)_used / (double)_total; }); } }
         public string FreeToolTip          { get { return $"{DriveLetter} Free Space"; } }
         public double PercentUsed          { get { return _percentUsed; }          private set { Set(ref _percentUsed, value).RaiseIfChanged(); } }
         public bool   IsPageFilePresent    { get { return _isPageFilePresent; }    set { Set(ref _isPageFilePresent, value).RaiseIfChanged(); } }

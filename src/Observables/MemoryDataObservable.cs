@@ -18,9 +18,9 @@ namespace Recap.Observables
         /// Used must be set before PercentUsed, which reads _used. Total 8000 with Free 2000 gives
         /// Used 6000 and PercentUsed 0.75.
         /// </summary>
-        public ulong Total { get { return _total; } set { Set(ref _total, value).RaiseIfChanged().RunIfChanged(() => { Used = _total - _free; PercentUsed = (double)_used / (double)_total; }); } }
+        public ulong Total { get { return _total; } set { Set(ref _total, value).RaiseIfChanged().RunIfChanged(() => { Used = _total > _free ? _total - _free : 0; PercentUsed = (double)_used / (double)_total; }); } }
         public ulong Used { get { return _used; } private set { Set(ref _used, value).RaiseIfChanged(); } }
-        public ulong Free { get { return _free; } set { Set(ref _free, value).RaiseIfChanged().RunIfChanged(() => { Used = _total - _free; PercentUsed = (double)_used / (double)_total; }); } }
+        public ulong Free { get { return _free; } set { Set(ref _free, value).RaiseIfChanged().RunIfChanged(() => { Used = _total > _free ? _total - _free : 0; PercentUsed = (double)_used / (double)_total; }); } }
         public double PercentUsed { get { return _percentUsed; } private set { Set(ref _percentUsed, value).RaiseIfChanged(); } }
     }
 }
