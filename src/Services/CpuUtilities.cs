@@ -169,14 +169,23 @@ namespace Recap.Services
         {
             try
             {
-                var wmi = new ManagementObjectSearcher("root\\CIMV2", @"SELECT Name, PercentProcessorTime, Timestamp_Sys100NS FROM Win32_PerfRawData_Counters_ProcessorInformation");
-
-                return wmi.Get().OfType<ManagementObject>().Select(o => new CpuUtilizationSample
+                // The searcher, its results and each object are disposed, as this runs at every poll.
+                using (var wmi = new ManagementObjectSearcher("root\\CIMV2", @"SELECT Name, PercentProcessorTime, Timestamp_Sys100NS FROM Win32_PerfRawData_Counters_ProcessorInformation"))
+                using (var results = wmi.Get())
                 {
-                    Name = (string)o["Name"],
-                    PercentProcessorTime = (ulong?)o["PercentProcessorTime"],
-                    Timestamp_Sys100NS = (ulong?)o["Timestamp_Sys100NS"]
-                }).ToList();
+                    return results.OfType<ManagementObject>().Select(o =>
+                    {
+                        using (o)
+                        {
+                            return new CpuUtilizationSample
+                            {
+                                Name = (string)o["Name"],
+                                PercentProcessorTime = (ulong?)o["PercentProcessorTime"],
+                                Timestamp_Sys100NS = (ulong?)o["Timestamp_Sys100NS"]
+                            };
+                        }
+                    }).ToList();
+                }
             }
             catch (Exception e)
             {

@@ -75,7 +75,11 @@ namespace Recap.Services
 
         private static List<ManagementObject> Query(string query)
         {
-            return new ManagementObjectSearcher("root\\CIMV2", query).Get().OfType<ManagementObject>().ToList();
+            using (var searcher = new ManagementObjectSearcher("root\\CIMV2", query))
+            using (var results = searcher.Get())
+            {
+                return results.OfType<ManagementObject>().ToList();
+            }
         }
     }
 }

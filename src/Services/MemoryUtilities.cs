@@ -29,16 +29,18 @@ namespace Recap.Services
         {
             try
             {
-                var wmi = new ManagementObjectSearcher("root\\CIMV2", @"SELECT TotalVisibleMemorySize, FreePhysicalMemory, TotalVirtualMemorySize, FreeVirtualMemory FROM Win32_OperatingSystem");
-
-                var os = wmi.Get().OfType<ManagementObject>().FirstOrDefault();
-                if (os != null)
+                using (var wmi = new ManagementObjectSearcher("root\\CIMV2", @"SELECT TotalVisibleMemorySize, FreePhysicalMemory, TotalVirtualMemorySize, FreeVirtualMemory FROM Win32_OperatingSystem"))
+                using (var results = wmi.Get())
+                using (var os = results.OfType<ManagementObject>().FirstOrDefault())
                 {
-                    // WMI reports kilobytes. Total is set before Free, as both recompute Used.
-                    _physical.Total = (ulong) os["TotalVisibleMemorySize"] * 1024;
-                    _physical.Free = (ulong) os["FreePhysicalMemory"] * 1024;
-                    _virtual.Total = (ulong) os["TotalVirtualMemorySize"] * 1024;
-                    _virtual.Free = (ulong) os["FreeVirtualMemory"] * 1024;
+                    if (os != null)
+                    {
+                        // WMI reports kilobytes. Total is set before Free, as both recompute Used.
+                        _physical.Total = (ulong) os["TotalVisibleMemorySize"] * 1024;
+                        _physical.Free = (ulong) os["FreePhysicalMemory"] * 1024;
+                        _virtual.Total = (ulong) os["TotalVirtualMemorySize"] * 1024;
+                        _virtual.Free = (ulong) os["FreeVirtualMemory"] * 1024;
+                    }
                 }
             }
             catch (Exception e)
