@@ -251,9 +251,8 @@ namespace Recap.Observables
                 if (throttle != null)
                 {
                     // The first call raises at once and opens a window. Later calls inside the
-                    // window only set NeedsRaise. The parent, propertyName and isAsync of the
-                    // first call are the ones the background loop uses, and later isAsync values
-                    // are ignored.
+                    // window only set NeedsRaise. The isAsync of the first call is the one the
+                    // background loop uses, and later isAsync values are ignored.
                     ThrottleRaiseData data;
                     lock (_activeRaiseThrottles)
                     {
