@@ -71,24 +71,24 @@ namespace Recap.Observables
             T value,
             [CallerMemberName] string propertyName = "")
         {
-            // hasChanged is true when the two values are equal. Object.Equals handles a null on
-            // either side; otherwise the Equals of the current field value decides.
-            bool hasChanged = (source == null || value == null) ? Object.Equals(source, value) : source.Equals(value);
+            // Object.Equals handles a null on either side; otherwise the Equals of the current field
+            // value decides.
+            bool isEqual = (source == null || value == null) ? Object.Equals(source, value) : source.Equals(value);
 
-            if (!hasChanged)
+            if (!isEqual)
             {
                 // The field is written only when the values differ; equal input leaves it
                 // untouched.
                 source = value;
             }
 
-            // The continuation receives !hasChanged, so its valueChanged is true exactly when the
+            // The continuation receives !isEqual, so its valueChanged is true exactly when the
             // field was written.
             return new FluentContinuation<T>(
                 this,
                 value,
                 propertyName,
-                !hasChanged);
+                !isEqual);
         }
 
         /// <summary>
