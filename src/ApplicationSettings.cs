@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq.Expressions;
 using System.Windows;
 using Newtonsoft.Json;
 using Recap.Observables;

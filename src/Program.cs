@@ -10,7 +10,6 @@ using Recap.Services;
 using Recap.ViewModels;
 using Serilog;
 using Serilog.Core;
-using Serilog.Events;
 using Stashbox;
 
 namespace Recap

@@ -1,6 +1,3 @@
-using Recap;
-using Recap.Observables;
-
 namespace Recap.Observables
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Windows.Media;
-using Recap.Observables;
 
 namespace Recap.Observables
 {

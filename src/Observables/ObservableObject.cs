@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 

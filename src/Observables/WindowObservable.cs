@@ -1,5 +1,3 @@
-using Recap.Observables;
-
 namespace Recap.Observables
 {
     /// <summary>
