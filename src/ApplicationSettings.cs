@@ -203,7 +203,7 @@ namespace Recap
             /// </summary>
             public void SetLocation(double Left, double Top)
             {
-                LocationHash[displayLayoutKey] = new Point {X = (double) ((int) (Left)), Y = (double) ((int) (Top))};
+                LocationHash[displayLayoutKey] = new Point {X = (int) Left, Y = (int) Top};
                 isDirty = true;
             }
 
@@ -212,8 +212,7 @@ namespace Recap
             /// </summary>
             public Point? GetLocation()
             {
-                Point? location;
-                location = null;
+                Point? location = null;
                 if (LocationHash.ContainsKey(displayLayoutKey))
                 {
                     location = LocationHash[displayLayoutKey];
