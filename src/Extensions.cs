@@ -12,8 +12,8 @@ namespace Recap
         /// Index-aligned with _decimalScale and _scaleLabel. All three must keep the same length
         /// and order.
         /// </summary>
-        private static readonly ulong[] _binaryScale = {1024lu, 1048576lu, 1073741824lu, 1099511627776lu, 1125899906842620lu};
-        private static readonly ulong[] _decimalScale = {1000lu, 1000000lu, 1000000000lu, 1000000000000lu, 1000000000000000lu};
+        private static readonly ulong[] _binaryScale = {1024UL, 1048576UL, 1073741824UL, 1099511627776UL, 1125899906842624UL};
+        private static readonly ulong[] _decimalScale = {1000UL, 1000000UL, 1000000000UL, 1000000000000UL, 1000000000000000UL};
         private static readonly string[] _scaleLabel = {"KB", "MB", "GB", "TB", "PB"};
 
         public static string ToPrettySize(this int value, int decimalPlaces = 0, bool isBinary = true)
