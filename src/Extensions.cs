@@ -175,15 +175,15 @@ namespace Recap
         /// Pairs the first half with the second half: a,b,c,d yields a,c,b,d. With an odd count the
         /// middle item is skipped: a,b,c,d,e yields a,d,b,e. Fewer than two items yield nothing.
         /// </summary>
-        public static IEnumerable<T> Interleave<T>(this IEnumerable<T> t)
+        public static IEnumerable<T> Interleave<T>(this IEnumerable<T> source)
         {
-            var tmp = t.ToList();
-            var half = tmp.Count/2;
-            var odd = tmp.Count%2;
+            var items = source.ToList();
+            var half = items.Count/2;
+            var odd = items.Count%2;
             for (var x = 0; x < half; x++)
             {
-                yield return tmp[x];
-                yield return tmp[x + half + odd];
+                yield return items[x];
+                yield return items[x + half + odd];
             }
         }
 
