@@ -180,7 +180,7 @@ namespace Recap.Services
             {
                 _bgTask = Task.Run(async () =>
                 {
-                    var delta = TimeSpan.FromMilliseconds(0);
+                    var delta = TimeSpan.Zero;
 
                     while (!_cancellationTokenSource.IsCancellationRequested)
                     {
