@@ -21,7 +21,7 @@ namespace Recap.Observables
             {
                 // Handlers run on a thread pool thread, and the log line below may be written
                 // before they do.
-                Task.Run(async () => { PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)); });
+                Task.Run(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
             }
             else
             {
