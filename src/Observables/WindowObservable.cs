@@ -57,8 +57,8 @@ namespace Recap.Observables
         public bool ClockIsVisible
         {
             get { return _clockIsVisible; }
-            // Raises only on an actual change; the meaning of the false argument lies in Set's
-            // result type.
+            // Raises only on an actual change, and on the setting thread, as false is
+            // RaiseIfChanged's isAsync.
             set { Set(ref _clockIsVisible, value).RaiseIfChanged(false); }
         }
         public bool CpuMonitorIsVisible
